@@ -1,0 +1,45 @@
+using UnityEngine;
+
+/// <summary>
+/// Pushes an enemy horizontally up to Speed, leftward unless ToTheRight.
+/// </summary>
+public class EnemyMoveBehavior : MonoBehaviour
+{    
+    public float Speed = 2f;
+    public float MoveForce = 20f;
+    public bool ToTheRight = false;
+
+	void Start ()
+	{
+	    
+	}
+
+
+    void FixedUpdate()
+    {
+        // Enemies that have sunk 0.3 below the player's ground level, such as over water, stop
+        // being pushed.
+        var de = TerrainRenderBehavior.playerGroundLevel > TerrainRenderBehavior.terrainGroundLevel;
+        if (de)
+        {
+            if (transform.position.y < TerrainRenderBehavior.playerGroundLevel - 0.3f)
+            {
+                Speed = 0;
+            }
+        }   
+        
+        if (rigidbody2D.velocity.x < Speed)
+        {
+            // Same tripled push below 0.5 as the hero. The velocity check is on signed x, so
+            // leftward enemies are pushed every step.
+            float scaleFactor = (rigidbody2D.velocity.x < 0.5) ? 3 : 1;
+            var force = ToTheRight ? 1 : -1;
+            rigidbody2D.AddForce(force * Vector2.right * MoveForce * scaleFactor);
+        }
+    }
+
+	void Update()
+	{
+        
+	}
+}
