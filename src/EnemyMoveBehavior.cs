@@ -28,12 +28,12 @@ public class EnemyMoveBehavior : MonoBehaviour
             }
         }   
         
-        if (rigidbody2D.velocity.x < Speed)
+        var force = ToTheRight ? 1 : -1;
+        if (force * rigidbody2D.velocity.x < Speed)
         {
-            // Same tripled push below 0.5 as the hero. The velocity check is on signed x, so
-            // leftward enemies are pushed every step.
-            float scaleFactor = (rigidbody2D.velocity.x < 0.5) ? 3 : 1;
-            var force = ToTheRight ? 1 : -1;
+            // Same tripled push below 0.5 as the hero, on the velocity along the enemy's own
+            // direction.
+            float scaleFactor = (force * rigidbody2D.velocity.x < 0.5) ? 3 : 1;
             rigidbody2D.AddForce(force * Vector2.right * MoveForce * scaleFactor);
         }
     }

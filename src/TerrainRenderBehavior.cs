@@ -177,9 +177,6 @@ public class TerrainRenderBehavior : MonoBehaviour
             {
                 if (enemy.transform.position.x < left || enemy.transform.position.y < terrainGroundLevel)
                 {
-                    // Only enemies below terrain level are destroyed. One that is off screen to
-                    // the left but above ground is kept.
-                    if (enemy.transform.position.y < terrainGroundLevel)
                     Destroy(enemy);
                 }
             }
