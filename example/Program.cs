@@ -52,6 +52,7 @@ public static class Program
 
         var objects = GameObject.scene.ToArray();
         var fresh = objects.Where(started.Add).ToArray();
+        started.IntersectWith(objects);
         foreach (var message in new[] { "Awake", "Start" })
         {
             foreach (var gameObject in fresh)
