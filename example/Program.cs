@@ -68,6 +68,7 @@ public static class Program
         GUI.drawn.Clear();
         foreach (var gameObject in objects.Where(g => g))
         {
+            gameObject.SendMessage("Update");
             gameObject.SendMessage("OnGUI");
         }
     }

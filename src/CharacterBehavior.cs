@@ -8,7 +8,7 @@ using UnityEngine;
 public class CharacterBehavior : MonoBehaviour
 {
 	private Animator anim;
-    private bool jump,grounded,isDead;
+    private bool jump,grounded,isDead,clicked;
     private string _debugInfo = string.Empty;
 	public Transform GroundCheck;
 	public LayerMask WhatIsGround;
@@ -33,10 +33,6 @@ public class CharacterBehavior : MonoBehaviour
 	
 	void FixedUpdate()
 	{
-		if(Input.GetKeyDown(KeyCode.Escape))
-		{
-			HandleBackbutton();			
-		}
 	    // Falling below y = 0 (into water or after dying) restarts the level; this runs before the
 	    // dead check so a dead hero still triggers it.
 	    if (transform.position.y < 0) 
@@ -52,8 +48,9 @@ public class CharacterBehavior : MonoBehaviour
 		}
 		
 		Vector3? touchPosition = null;
-		if (Input.GetMouseButtonDown(0))
+		if (clicked)
 		{
+			clicked = false;
 			touchPosition = Input.mousePosition;
 		}
 		
@@ -94,6 +91,11 @@ public class CharacterBehavior : MonoBehaviour
 
 	void Update()
 	{
+		if(Input.GetKeyDown(KeyCode.Escape))
+		{
+			HandleBackbutton();			
+		}
+		clicked |= Input.GetMouseButtonDown(0);
 	}
 
     void OnCollisionEnter2D(Collision2D col)

@@ -42,7 +42,7 @@ public class TexturedScoreBehavior : MonoBehaviour
 
         // The score is a float but only ever grows by whole steps, so its text is plain digits. A
         // '.' or '-' would make int.Parse throw.
-        var strScore = score.ToString();
+        var strScore = score.ToString("0");
         for (var i = 0; i < strScore.Length; i++)
         {
             var numberChar = strScore[i];

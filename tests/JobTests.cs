@@ -87,11 +87,18 @@ public class JobTests
     {
         var body = Begin().rigidbody2D;
         Program.Step(key);
+        Run(1);
         Assert.True(body.velocity.y > 4);
         Run(10);
         var falling = body.velocity.y;
         Program.Step(key);
+        Run(1);
         Assert.True(body.velocity.y < falling);
+        Run(40);
+        Input.mouseButton = true;
+        Hero.SendMessage("Update");
+        Run(1);
+        Assert.True(body.velocity.y > 4);
     }
 
     [Fact]
