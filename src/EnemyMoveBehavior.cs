@@ -19,8 +19,7 @@ public class EnemyMoveBehavior : MonoBehaviour
     {
         // Enemies that have sunk 0.3 below the player's ground level, such as over water, stop
         // being pushed.
-        var de = TerrainRenderBehavior.playerGroundLevel > TerrainRenderBehavior.terrainGroundLevel;
-        if (de)
+        if (TerrainRenderBehavior.playerGroundLevel > TerrainRenderBehavior.terrainGroundLevel)
         {
             if (transform.position.y < TerrainRenderBehavior.playerGroundLevel - 0.3f)
             {
@@ -28,13 +27,13 @@ public class EnemyMoveBehavior : MonoBehaviour
             }
         }   
         
-        var force = ToTheRight ? 1 : -1;
-        if (force * rigidbody2D.velocity.x < Speed)
+        var direction = ToTheRight ? 1 : -1;
+        if (direction * rigidbody2D.velocity.x < Speed)
         {
             // Same tripled push below 0.5 as the hero, on the velocity along the enemy's own
             // direction.
-            float scaleFactor = (force * rigidbody2D.velocity.x < 0.5) ? 3 : 1;
-            rigidbody2D.AddForce(force * Vector2.right * MoveForce * scaleFactor);
+            float scaleFactor = (direction * rigidbody2D.velocity.x < 0.5) ? 3 : 1;
+            rigidbody2D.AddForce(direction * Vector2.right * MoveForce * scaleFactor);
         }
     }
 
