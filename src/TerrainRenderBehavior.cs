@@ -85,13 +85,13 @@ public class TerrainRenderBehavior : MonoBehaviour
             }
 
             // Next(1, 20) returns 1..19, so ids 1..3 give a cloud 3 times in 19.
-            var cloundId = random.Next(1, 20);
-            if (cloundId >= 1 && cloundId <= 3)
+            var cloudId = random.Next(1, 20);
+            if (cloudId >= 1 && cloudId <= 3)
             {
-                var go = GameObject.Find(String.Format("cloud_0{0}", cloundId));
+                var go = GameObject.Find(String.Format("cloud_0{0}", cloudId));
                 var cloud = (GameObject)Instantiate(
                     go, new Vector3(endOfTerrain,
-                    (float)random.Next(2, 6), 0), transform.rotation);
+                    random.Next(2, 6), 0), transform.rotation);
                 cloud.rigidbody2D.velocity = new Vector2(-(float)random.NextDouble(), 0);
                 cloud.tag = "Terrain";
             }
@@ -99,9 +99,9 @@ public class TerrainRenderBehavior : MonoBehaviour
 
             GameObject template = arrayOfTemplates[currType];
             GameObject templateChild = arrayOfTemplateChildren[currType];
-            GameObject tmp = (GameObject)Instantiate(template,
+            GameObject chunk = (GameObject)Instantiate(template,
                 new Vector3(endOfTerrain, terrainGroundLevel, 0), transform.rotation);
-            tmp.tag = "Terrain";
+            chunk.tag = "Terrain";
 
             // Next(1, 100) returns 1..99, so an enemy spawns about 10 times in 99 chunks.
             var enemyGeneratorProbabilityFactor = random.Next(1, 100);
@@ -119,8 +119,8 @@ public class TerrainRenderBehavior : MonoBehaviour
                 {
                     generateAtHeight = random.Next(2, 6);
                 }
-                var temp = GameObject.Find(enemyPrefabName);
-                var enemy = (GameObject)Instantiate(temp,
+                var enemyPrefab = GameObject.Find(enemyPrefabName);
+                var enemy = (GameObject)Instantiate(enemyPrefab,
                     new Vector3(endOfTerrain, generateAtHeight, 0),
                     transform.rotation);
 
@@ -155,7 +155,7 @@ public class TerrainRenderBehavior : MonoBehaviour
         {
             // Clouds and bonuses have no Child1 and are tested by their own renderer. Chunks are
             // only destroyed when invisible and left of the screen.
-            var cachedChild1 = FindChild1(r, "Child1");
+            var cachedChild1 = FindChild(r, "Child1");
             if (cachedChild1 == null)
             {
                 cachedChild1 = r;
@@ -197,8 +197,7 @@ public class TerrainRenderBehavior : MonoBehaviour
     /// </summary>
     GameObject FindChild(string pRoot, string pName)
     {
-        Transform des = GameObject.Find(pRoot).GetComponent<Transform>();
-        foreach (Transform child in des)
+        foreach (Transform child in GameObject.Find(pRoot).GetComponent<Transform>())
         {
             if (child.gameObject.name == pName)
             {
@@ -208,10 +207,9 @@ public class TerrainRenderBehavior : MonoBehaviour
         return null;
     }
 
-    GameObject FindChild1(GameObject root, string pName)
+    GameObject FindChild(GameObject root, string pName)
     {
-        Transform des = root.GetComponent<Transform>();
-        foreach (Transform child in des)
+        foreach (Transform child in root.GetComponent<Transform>())
         {
             if (child.gameObject.name == pName)
             {
