@@ -57,8 +57,7 @@ public class CharacterBehavior : MonoBehaviour
 		// A touch overrides the mouse position, but either one alone is enough to jump.
 		if(Input.touches.Length > 0)
 		{
-			Touch t = Input.GetTouch(0);
-			touchPosition = t.position;
+			touchPosition = Input.GetTouch(0).position;
 		}
 		
 		if(touchPosition.HasValue && grounded)
@@ -103,8 +102,8 @@ public class CharacterBehavior : MonoBehaviour
         if (col.gameObject.tag != "Enemy") { return; }
         // Pushes the hero away from the enemy plus one unit upward, scaled by HurtForce, whether
         // the enemy dies or the hero does.
-        Vector3 force = (transform.position - col.gameObject.transform.position + Vector3.up);       
-        rigidbody2D.AddForce((force) * HurtForce);
+        Vector3 force = transform.position - col.gameObject.transform.position + Vector3.up;       
+        rigidbody2D.AddForce(force * HurtForce);
 
         // Only contact with the enemy's box collider counts as a stomp; any other collider type on
         // the enemy kills the hero.
@@ -116,9 +115,9 @@ public class CharacterBehavior : MonoBehaviour
             GameObject bonus = GameObject.Find("bonus_01");
             // Copies the scene object "bonus_01" at height 3 as a visual reward. Tagging it
             // Terrain lets the terrain cleanup destroy it once it is off screen.
-            GameObject tmp = (GameObject)Instantiate(bonus, new Vector3(transform.position.x, 3, 0), transform.rotation);
-            tmp.tag = "Terrain";
-            tmp.rigidbody2D.AddForce((Vector2.up + Vector2.right * -1) * 100);
+            GameObject copy = (GameObject)Instantiate(bonus, new Vector3(transform.position.x, 3, 0), transform.rotation);
+            copy.tag = "Terrain";
+            copy.rigidbody2D.AddForce((Vector2.up + Vector2.right * -1) * 100);
         }
         else
         {
@@ -141,7 +140,7 @@ public class CharacterBehavior : MonoBehaviour
         // With a null argument array the format string is shown as it stands, without being
         // formatted.
         var text = (objs != null) ? string.Format(format, objs) : format;
-        Debug.Log(string.Format("{0}: {1}", System.DateTime.Now, text));
+        Debug.Log(string.Format("{0}: {1}", DateTime.Now, text));
         _debugInfo = text;
     }
 

@@ -18,7 +18,7 @@ public class FollowPlayerBehavior : MonoBehaviour
     void FixedUpdate()
     {
         Vector3 tmpPos = transform.position;
-        tmpPos.x = (player.transform.position.x - fixedDistance);
+        tmpPos.x = player.transform.position.x - fixedDistance;
         transform.position = tmpPos;
     }
 }
